@@ -1,0 +1,27 @@
+namespace CadDumper
+{
+   internal class CadFontStyle
+    {
+        #region Public Fields
+        public string TypeFace;
+        public bool Bold;
+        public bool Iitalic;
+        public int Charset;
+        public int PitchAndFamily;
+        #endregion
+       
+        #region Constructors
+        public CadFontStyle():this(string.Empty,false,false,0,0)
+        { }
+        public CadFontStyle(string typeFace, bool bold, bool iitalic, int charset, int pitchAndFamily)
+        {
+            TypeFace = typeFace;
+            Bold = bold;
+            Iitalic = iitalic;
+            Charset = charset;
+            PitchAndFamily = pitchAndFamily;
+            
+        }
+        #endregion
+    }
+}
