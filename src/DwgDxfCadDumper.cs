@@ -111,6 +111,9 @@ namespace CadDumper
                 case "ACDBTEXT":
                     dumpText((OdDbText)dbObject, parentAttributes);
                     break;
+                case "ACDBMTEXT":
+                    dumpMText((OdDbMText)dbObject, parentAttributes);
+                    break;
                 case "ACDBARC":
                     dumpArc((OdDbArc)dbObject, parentAttributes, true);
                     break;
@@ -193,7 +196,7 @@ namespace CadDumper
             arc.getStartPoint(startPoint);
             OdGePoint3d endPoint = new OdGePoint3d();
             arc.getEndPoint(endPoint);
-            if (startPoint.x != endPoint.x && startPoint.y != endPoint.y)
+            if (startPoint.x != endPoint.x || startPoint.y != endPoint.y)
             {
                 if (convertArcToLineSegments)
                 {
@@ -335,6 +338,21 @@ namespace CadDumper
             return w <= 0 ? Convert.ToSingle(0.1) : w;
         }
 
+        private LineDashStyle GetLineDashStyle(OdDbEntity entity)
+        {
+            string linetype = entity.linetype().ToUpperInvariant();
+            if (linetype.Equals("BYLAYER"))
+            { linetype = ((OdDbLayerTableRecord)entity.layerId().safeOpenObject()).linetype().ToUpperInvariant(); }
+
+            if (linetype.Contains("DASHDOT"))
+            { return LineDashStyle.DashDot; }
+            if (linetype.Contains("DASH") || linetype.Contains("HIDDEN"))
+            { return LineDashStyle.Dash; }
+            if (linetype.Contains("DOT"))
+            { return LineDashStyle.Dot; }
+            return LineDashStyle.Solid;
+        }
+
         private GeoColor GetColor(OdDbEntity entity, GeoColor color)
         {
             if (color == default(GeoColor))
@@ -439,6 +457,25 @@ namespace CadDumper
         }
         private void dump(OdDbDatabase pDb)
         { dumpBlocks(pDb); }
+
+        /// <summary>
+        /// Dumps every entity of the model space, passing over the block references that Display rejects.
+        /// </summary>
+        private void dumpBlocks(OdDbDatabase database)
+        {
+            OdDbBlockTableRecord modelSpace = (OdDbBlockTableRecord)database.getModelSpaceId().safeOpenObject();
+            OdDbObjectIterator iter = modelSpace.newIterator();
+            while (!iter.done())
+            {
+                OdDbBlockReference blockReference = iter.entity() as OdDbBlockReference;
+                if (blockReference == null || Display(blockReference))
+                {
+                    dumpEntity(iter.objectId(), new DwgDxfCadBlockReferenceAttributes(new OdGePoint3d(0, 0, 0), new OdGeScale3d(1, 1, 1),
+                        new GeoColor(), LineWeight.kLnWtByLwDefault, 0));
+                }
+                iter.step();
+            }
+        }
 
         private bool Display(OdDbBlockReference blockReference)
         {
