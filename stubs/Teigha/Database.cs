@@ -141,8 +141,8 @@ namespace Teigha.TD
                 case "LINE": return new OdDbLine(database, groups);
                 case "LWPOLYLINE": return new OdDbPolyline(database, groups);
                 case "POLYLINE":
-                    return (new OdDbEntity(type, database, groups).Flags() & 8) != 0
-                        ? (OdDbObject)new OdDb3dPolyline(database, groups) : new OdDb2dPolyline(database, groups);
+                    OdDb2dPolyline polyline = new OdDb2dPolyline(database, groups);
+                    return (polyline.Flags() & 8) != 0 ? (OdDbObject)new OdDb3dPolyline(database, groups) : polyline;
                 case "VERTEX":
                     return owner is OdDb3dPolyline ? (OdDbObject)new OdDb3dPolylineVertex(database, groups) : new OdDb2dVertex(database, groups);
                 case "CIRCLE": return new OdDbCircle("AcDbCircle", database, groups);
