@@ -71,9 +71,23 @@ namespace Teigha.TD
 
     public class OdDbPolyline : OdDbEntity
     {
+        private List<OdGePoint3d> vertices;
+        private List<double> bulges = new List<double>();
+
+        /// <summary>
+        /// Reads the vertices (10/20) once, each with the bulge (42) that follows it, 0 where it has none.
+        /// </summary>
         internal OdDbPolyline(OdDbDatabase database, List<KeyValuePair<int, string>> groups)
             : base("AcDbPolyline", database, groups)
         {
+            vertices = Points(10, 0);
+            foreach (KeyValuePair<int, string> pair in groups)
+            {
+                if (pair.Key == 10)
+                { bulges.Add(0); }
+                else if (pair.Key == 42 && bulges.Count > 0)
+                { bulges[bulges.Count - 1] = double.Parse(pair.Value, CultureInfo.InvariantCulture); }
+            }
         }
 
         public enum SegType
@@ -85,12 +99,12 @@ namespace Teigha.TD
 
         public uint numVerts()
         {
-            return (uint)Points(10, 0).Count;
+            return (uint)vertices.Count;
         }
 
         public void getPointAt(uint index, OdGePoint3d point)
         {
-            OdGePoint3d vertex = Points(10, 0)[(int)index];
+            OdGePoint3d vertex = vertices[(int)index];
             point.x = vertex.x;
             point.y = vertex.y;
         }
@@ -102,19 +116,8 @@ namespace Teigha.TD
             return getBulgeAt(index) != 0 ? SegType.kArc : SegType.kLine;
         }
 
-        /// <summary>
-        /// The bulge (42) that follows the vertex's 10 group, 0 where it has none.
-        /// </summary>
         public double getBulgeAt(uint index)
         {
-            List<double> bulges = new List<double>();
-            foreach (KeyValuePair<int, string> pair in groups)
-            {
-                if (pair.Key == 10)
-                { bulges.Add(0); }
-                else if (pair.Key == 42 && bulges.Count > 0)
-                { bulges[bulges.Count - 1] = double.Parse(pair.Value, CultureInfo.InvariantCulture); }
-            }
             return bulges[(int)index];
         }
 
