@@ -1,9 +1,10 @@
 /*
  * Approximates a circular arc between two vertices by a polyline of evenly spaced points. The
- * bulge entry point derives the center from chord and bulge and measures both endpoint angles
- * around it. The angle entry point takes a known center, uses the given angles only to choose the
- * short or long way round, and recomputes them from the points. Both feed the generator, which
- * fixes the signed sweep, derives the radius and samples the circle.
+ * bulge entry point derives the center from chord and bulge, measures the first endpoint's angle
+ * around it and sweeps the bulge's angle from there. The angle entry point takes a known center,
+ * uses the given angles only to choose the short or long way round, and recomputes them from the
+ * points. Both feed the generator, which fixes the signed sweep, derives the radius and samples
+ * the circle.
  */
 namespace CadDumper
 {
@@ -19,15 +20,16 @@ namespace CadDumper
         private static int arcIntoLineSegmentCount = 20;
 
         /// <summary>
-        /// Always passes smallChord true, so the sweep never exceeds π; e.g. p1 (0,0), p2 (2,0),
-        /// bulge 1 gives center (1,0), angles π and 0, sweep -π, tracing the lower half circle.
+        /// Sweeps the bulge's angle, so its sign sets the direction and a bulge over 1 in magnitude
+        /// takes the long way; e.g. p1 (0,0), p2 (2,0), bulge 1 gives center (1,0), start angle π,
+        /// sweep π, tracing the lower half circle.
         /// </summary>
         public static Collection<Vertex> ArcToLineSegments(Vertex p1, Vertex p2, double bugle)
         {
             Vertex center = GetCenter(p1, p2, bugle);
             double startAngle = GetStartAngleInRadians(p1, center);
-            double endAngle = GetStartAngleInRadians(p2, center);
-            return ArcToLineSegments(p1, p2, startAngle, endAngle, center, true);
+            double endAngle = startAngle + ConvertToAngleInRadians(bugle);
+            return ArcToLineSegments(p1, p2, startAngle, endAngle, center, Math.Abs(bugle) <= 1);
         }
 
         public static Collection<Vertex> ArcToLineSegments(Vertex start, Vertex end, double startAngle, double endAngle, Vertex center)
@@ -142,7 +144,7 @@ namespace CadDumper
             {
                 factor = bulge < 0 ? 1 : -1;
             }
-            else if (p1.X >= p2.X && p1.Y >= p2.Y)
+            else if (p1.X >= p2.X && p1.Y > p2.Y)
             {
                 factor = bulge < 0 ? 1 : -1;
             }
@@ -153,6 +155,12 @@ namespace CadDumper
             else if (p1.X <= p2.X && p1.Y <= p2.Y)
             {
                 factor = bulge < 0 ? -1 : 1;
+            }
+
+            // Past a half circle the center lies on the arc's side of the chord.
+            if (Math.Abs(bulge) > 1)
+            {
+                factor = -factor;
             }
 
             if (p1.X == p2.X)

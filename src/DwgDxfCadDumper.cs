@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Media;
 using ThinkGeo.MapSuite.Core;
@@ -136,6 +137,7 @@ namespace CadDumper
             {
                 OdGePoint2d seedPoint = hatch.getSeedPointAt(0);
                 PointShape pointShape = new PointShape(GetActualPosition(seedPoint.x, seedPoint.y, parentAttributes));
+                pointShape.Rotate(new PointShape(parentAttributes.Position.x, parentAttributes.Position.y), parentAttributes.Rotation);
                 PointStyle pointStyle = PointStyles.CreateSimplePointStyle(PointSymbolType.Diamond2, color, defatultPointSize);
                 featureStyles.Add(new Feature(pointShape), pointStyle);
             }
@@ -169,10 +171,10 @@ namespace CadDumper
                 }
                 else if (polyLine.segType(i) == OdDbPolyline.SegType.kArc)//Arc
                 {
-                    if (convertArcToLineSegments && (i + 1) < polyLine.numVerts())
+                    if (convertArcToLineSegments && ((i + 1) < polyLine.numVerts() || polyLine.isClosed()))
                     {
                         OdGePoint3d endPoint = new OdGePoint3d();
-                        polyLine.getPointAt(i + 1, endPoint);
+                        polyLine.getPointAt((i + 1) % polyLine.numVerts(), endPoint);
                         Vertex endPointVertex = GetActualPosition(point.x, point.y, parentAttributes);
                         Vertex startPointVertex = GetActualPosition(endPoint.x, endPoint.y, parentAttributes);
                         foreach (Vertex vertex in ArcToLineSegmentsHelper.ArcToLineSegments(endPointVertex, startPointVertex, polyLine.getBulgeAt(i)))
@@ -277,7 +279,7 @@ namespace CadDumper
             spline.getNurbsData(out order, out rational, out closed, out periodic, controlPoints, knotSequence, weights, out fitTolerance, out controlPointTolerance);
             for (int i = 0; i < controlPoints.Count; i++)
             {
-                Vertex vertex = new Vertex(controlPoints[i].x, controlPoints[i].y);
+                Vertex vertex = GetActualPosition(controlPoints[i].x, controlPoints[i].y, parentAttributes);
                 lineShape.Vertices.Add(vertex);
             }
 
@@ -355,7 +357,9 @@ namespace CadDumper
 
         private GeoColor GetColor(OdDbEntity entity, GeoColor color)
         {
-            if (color == default(GeoColor))
+            // Inside a block reference only ByLayer and ByBlock take the block's colour.
+            string colorName = entity.color().ToString().ToUpperInvariant();
+            if (color == default(GeoColor) || !colorName.Equals("BYLAYER") && !colorName.Equals("BYBLOCK"))
             {
                 if (entity.color().ToString().ToUpperInvariant().Equals("BYLAYER"))
                 {
@@ -375,16 +379,16 @@ namespace CadDumper
         {
             if (text != null)
             {
-                string textString = text.textString().Trim().ToLowerInvariant();
+                string textString = text.textString().Trim();
                 //°
-                if (textString.Contains("%%d"))
-                { textString = textString.Replace("%%d", "°"); }
+                if (Regex.IsMatch(textString, "%%d", RegexOptions.IgnoreCase))
+                { textString = Regex.Replace(textString, "%%d", "°", RegexOptions.IgnoreCase); }
                 //±
-                if (textString.Contains("%%p"))
-                { textString = textString.Replace("%%p", "±"); }
+                if (Regex.IsMatch(textString, "%%p", RegexOptions.IgnoreCase))
+                { textString = Regex.Replace(textString, "%%p", "±", RegexOptions.IgnoreCase); }
                 //∅
-                if (textString.Contains("%%c"))
-                { textString = textString.Replace("%%c", "∅"); }
+                if (Regex.IsMatch(textString, "%%c", RegexOptions.IgnoreCase))
+                { textString = Regex.Replace(textString, "%%c", "∅", RegexOptions.IgnoreCase); }
                 //%
                 if (textString.Contains("%%%")) { textString = textString.Replace("%%%", "%"); }
                 if (!textString.Equals(string.Empty))
@@ -435,11 +439,16 @@ namespace CadDumper
             if (Math.Abs(blockTableRecord.origin().x - blockRefrencePosition.x) < 0.00001
                 && Math.Abs(blockTableRecord.origin().y - blockRefrencePosition.y) < 0.00001)
             { blockRefrencePosition = new OdGePoint3d(0, 0, 0); }
+            // The block's contents go through this reference's placement, then its parent's.
+            PointShape position = new PointShape(GetActualPosition(blockRefrencePosition.x, blockRefrencePosition.y, parentAttributes));
+            position.Rotate(new PointShape(parentAttributes.Position.x, parentAttributes.Position.y), parentAttributes.Rotation);
+            OdGeScale3d scale = blockReference.scaleFactors();
             OdDbObjectIterator iter = blockTableRecord.newIterator();
             while (!iter.done())
             {
-                dumpEntity(iter.objectId(), new DwgDxfCadBlockReferenceAttributes(blockRefrencePosition, blockReference.scaleFactors(), color,
-                    blockReference.lineWeight(), ArcToLineSegmentsHelper.RadiusToDegree(blockReference.rotation())));
+                dumpEntity(iter.objectId(), new DwgDxfCadBlockReferenceAttributes(new OdGePoint3d(position.X, position.Y, 0),
+                    new OdGeScale3d(scale.sx * parentAttributes.Scale3D.sx, scale.sy * parentAttributes.Scale3D.sy, scale.sz * parentAttributes.Scale3D.sz), color,
+                    blockReference.lineWeight(), parentAttributes.Rotation + ArcToLineSegmentsHelper.RadiusToDegree(blockReference.rotation())));
                 iter.step();
             }
 
@@ -449,8 +458,9 @@ namespace CadDumper
                 OdDbAttribute attrib = iter2.entity() as OdDbAttribute;
                 if (attrib != null)
                 {
-                    dumpText(attrib, new DwgDxfCadBlockReferenceAttributes(new OdGePoint3d(0, 0, 0), blockReference.scaleFactors(), new GeoColor(),
-                        blockReference.lineWeight(), ArcToLineSegmentsHelper.RadiusToDegree(blockReference.rotation())));
+                    // Attributes are already placed where the reference stands, so only the parent's placement applies.
+                    dumpText(attrib, new DwgDxfCadBlockReferenceAttributes(parentAttributes.Position, blockReference.scaleFactors(), new GeoColor(),
+                        blockReference.lineWeight(), parentAttributes.Rotation));
                 }
                 iter2.step();
             }

@@ -10,15 +10,26 @@ namespace CadDumper.Tests
         [Fact]
         public void BulgeArcRunsFromFirstToSecondVertexOnTheSideOfItsSign()
         {
-            Collection<Vertex> counterclockwise = ArcToLineSegmentsHelper.ArcToLineSegments(new Vertex(0, 0), new Vertex(2, 0), 0.5);
-            Collection<Vertex> clockwise = ArcToLineSegmentsHelper.ArcToLineSegments(new Vertex(0, 0), new Vertex(2, 0), -0.5);
+            // First vertex, second vertex, bulge, then the arc's middle point: a bulge of 1 is a half
+            // circle, one over 1 takes the long way round.
+            foreach (double[] arc in new[]
+            {
+                new double[] { 0, 0, 2, 0, 0.5, 1, -0.5 },
+                new double[] { 0, 0, 2, 0, -0.5, 1, 0.5 },
+                new double[] { 2, 0, 0, 0, 0.5, 1, 0.5 },
+                new double[] { 0, 0, 2, 0, 1, 1, -1 },
+                new double[] { 2, 0, 0, 0, -1, 1, -1 },
+                new double[] { 0, 0, 2, 0, 2, 1, -2 },
+                new double[] { 0, 0, 2, 0, -2, 1, 2 },
+            })
+            {
+                Collection<Vertex> vertices = ArcToLineSegmentsHelper.ArcToLineSegments(new Vertex(arc[0], arc[1]), new Vertex(arc[2], arc[3]), arc[4]);
 
-            Assert.Equal(21, counterclockwise.Count);
-            CadDumperTests.AssertVertex(0, 0, counterclockwise[0]);
-            CadDumperTests.AssertVertex(1, -0.5, counterclockwise[10]);
-            CadDumperTests.AssertVertex(2, 0, counterclockwise[20]);
-            CadDumperTests.AssertVertex(1, 0.5, clockwise[10]);
-            CadDumperTests.AssertVertex(2, 0, clockwise[20]);
+                Assert.Equal(21, vertices.Count);
+                CadDumperTests.AssertVertex(arc[0], arc[1], vertices[0]);
+                CadDumperTests.AssertVertex(arc[5], arc[6], vertices[10]);
+                CadDumperTests.AssertVertex(arc[2], arc[3], vertices[20]);
+            }
         }
 
         [Fact]

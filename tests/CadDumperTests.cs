@@ -30,12 +30,15 @@ namespace CadDumper.Tests
             Assert.Equal(1, lineStyle.Pen.Width);
             Assert.Equal(LineDashStyle.Solid, lineStyle.Pen.DashStyle);
 
-            // The bulge arc's 21 points, then the two straight vertices.
+            // The bulge arc's 21 points, the straight vertex, the closing bulge arc's 21 points, then
+            // the first vertex again.
             LineShape polyline = (LineShape)features[1].Key.Shape;
-            Assert.Equal(23, polyline.Vertices.Count);
+            Assert.Equal(44, polyline.Vertices.Count);
             AssertVertex(0, 10, polyline.Vertices[0]);
             AssertVertex(1, 9.5, polyline.Vertices[10]);
             AssertVertex(2, 12, polyline.Vertices[22]);
+            AssertVertex(0.5, 11.5, polyline.Vertices[32]);
+            AssertVertex(0, 10, polyline.Vertices[43]);
 
             AssertVertices((LineShape)features[2].Key.Shape, 20, 0, 22, 0, 22, 2, 20, 0);
             AssertVertices((LineShape)features[3].Key.Shape, 30, 0, 31, 1);
@@ -64,18 +67,30 @@ namespace CadDumper.Tests
         {
             var dumped = Dump("blocks.dxf");
 
-            // The second reference carries the extended data "HATCH" and is passed over.
-            KeyValuePair<Feature, Style> feature = Assert.Single(dumped.Features);
-            AssertVertices((LineShape)feature.Key.Shape, 10, 5, 10, 7);
-            LineStyle lineStyle = (LineStyle)feature.Value;
-            Assert.Equal(new GeoColor(255, 0, 0), lineStyle.Pen.Color);
+            // The second reference carries the extended data "HATCH" and is passed over; the third
+            // holds a reference to the block in a block of its own.
+            List<KeyValuePair<Feature, Style>> features = dumped.Features;
+            Assert.Equal(6, features.Count);
+            AssertVertices((LineShape)features[0].Key.Shape, 10, 5, 10, 7);
+            LineStyle lineStyle = (LineStyle)features[0].Value;
+            Assert.Equal(new GeoColor(0, 255, 0), lineStyle.Pen.Color);
             Assert.Equal(2, lineStyle.Pen.Width);
 
+            // The line keeps its own colour; the spline's is ByBlock and takes the reference's.
+            AssertVertices((LineShape)features[1].Key.Shape, 8, 5, 8, 7);
+            Assert.Equal(new GeoColor(255, 0, 0), ((LineStyle)features[1].Value).Pen.Color);
+            PointShape seed = (PointShape)features[2].Key.Shape;
+            AssertVertex(10, 7, new Vertex(seed.X, seed.Y));
+
+            AssertVertices((LineShape)features[3].Key.Shape, 20, 0.5, 20, 1.5);
+            AssertVertices((LineShape)features[4].Key.Shape, 19, 0.5, 19, 1.5);
+
+            // The attribute already stands where the reference puts it.
             CadText attribute = Assert.Single(dumped.Texts);
-            Assert.Equal("tag value", attribute.TextString);
+            Assert.Equal("Tag Value", attribute.TextString);
             Assert.Equal(10, attribute.X);
             Assert.Equal(8, attribute.Y);
-            Assert.Equal(90, attribute.ParentRotation, 4);
+            Assert.Equal(0, attribute.ParentRotation);
         }
 
         [Fact]
@@ -84,7 +99,7 @@ namespace CadDumper.Tests
             Collection<CadText> texts = Dump("texts.dxf").Texts;
 
             Assert.Equal(3, texts.Count);
-            Assert.Equal("°a ±1 ∅2 50%", texts[0].TextString);
+            Assert.Equal("°A ±1 ∅2 50%", texts[0].TextString);
             Assert.Equal(1, texts[0].X);
             Assert.Equal(2, texts[0].Y);
             Assert.Equal(2.5, texts[0].Height);
@@ -94,7 +109,7 @@ namespace CadDumper.Tests
             Assert.True(texts[0].FontStyle.Bold);
             Assert.Equal(34, texts[0].FontStyle.PitchAndFamily);
 
-            Assert.Equal(new[] { "one", "two" }, texts.Skip(1).Select(text => text.TextString));
+            Assert.Equal(new[] { "ONE", "TWO" }, texts.Skip(1).Select(text => text.TextString));
             Assert.Equal(10 - 2 * 5.0 / 3, texts[2].Y, 6);
             Assert.Equal("txt", texts[2].FontStyle.TypeFace);
         }

@@ -57,6 +57,14 @@ namespace ThinkGeo.MapSuite.Core
         public double X { get; private set; }
 
         public double Y { get; private set; }
+
+        public void Rotate(PointShape pivot, float degreeAngle)
+        {
+            Collection<Vertex> vertices = new Collection<Vertex>() { new Vertex(X, Y) };
+            RotateVertices(vertices, pivot, degreeAngle);
+            X = vertices[0].X;
+            Y = vertices[0].Y;
+        }
     }
 
     public class LineShape : BaseShape
