@@ -361,7 +361,7 @@ namespace CadDumper
             string colorName = entity.color().ToString().ToUpperInvariant();
             if (color == default(GeoColor) || !colorName.Equals("BYLAYER") && !colorName.Equals("BYBLOCK"))
             {
-                if (entity.color().ToString().ToUpperInvariant().Equals("BYLAYER"))
+                if (colorName.Equals("BYLAYER"))
                 {
                     OdDbLayerTableRecord layerTable = (OdDbLayerTableRecord)(entity.layerId().safeOpenObject());
                     color = new GeoColor(layerTable.color().red(), layerTable.color().green(), layerTable.color().blue());
@@ -381,14 +381,11 @@ namespace CadDumper
             {
                 string textString = text.textString().Trim();
                 //°
-                if (Regex.IsMatch(textString, "%%d", RegexOptions.IgnoreCase))
-                { textString = Regex.Replace(textString, "%%d", "°", RegexOptions.IgnoreCase); }
+                textString = Regex.Replace(textString, "%%d", "°", RegexOptions.IgnoreCase);
                 //±
-                if (Regex.IsMatch(textString, "%%p", RegexOptions.IgnoreCase))
-                { textString = Regex.Replace(textString, "%%p", "±", RegexOptions.IgnoreCase); }
+                textString = Regex.Replace(textString, "%%p", "±", RegexOptions.IgnoreCase);
                 //∅
-                if (Regex.IsMatch(textString, "%%c", RegexOptions.IgnoreCase))
-                { textString = Regex.Replace(textString, "%%c", "∅", RegexOptions.IgnoreCase); }
+                textString = Regex.Replace(textString, "%%c", "∅", RegexOptions.IgnoreCase);
                 //%
                 if (textString.Contains("%%%")) { textString = textString.Replace("%%%", "%"); }
                 if (!textString.Equals(string.Empty))
