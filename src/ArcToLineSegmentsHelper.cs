@@ -24,12 +24,12 @@ namespace CadDumper
         /// takes the long way; e.g. p1 (0,0), p2 (2,0), bulge 1 gives center (1,0), start angle π,
         /// sweep π, tracing the lower half circle.
         /// </summary>
-        public static Collection<Vertex> ArcToLineSegments(Vertex p1, Vertex p2, double bugle)
+        public static Collection<Vertex> ArcToLineSegments(Vertex p1, Vertex p2, double bulge)
         {
-            Vertex center = GetCenter(p1, p2, bugle);
+            Vertex center = GetCenter(p1, p2, bulge);
             double startAngle = GetStartAngleInRadians(p1, center);
-            double endAngle = startAngle + ConvertToAngleInRadians(bugle);
-            return ArcToLineSegments(p1, p2, startAngle, endAngle, center, Math.Abs(bugle) <= 1);
+            double endAngle = startAngle + ConvertToAngleInRadians(bulge);
+            return ArcToLineSegments(p1, p2, startAngle, endAngle, center, Math.Abs(bulge) <= 1);
         }
 
         public static Collection<Vertex> ArcToLineSegments(Vertex start, Vertex end, double startAngle, double endAngle, Vertex center)
@@ -64,7 +64,7 @@ namespace CadDumper
         /// </summary>
         public static Collection<Vertex> ArcToLineSegments(Vertex start, Vertex end, double startAngle, double endAngle, Vertex center, bool smallChord)
         {
-            // bugle <0  arcAngle >0 bigChord bigArc
+            // bulge <0  arcAngle >0 bigChord bigArc
             // arcAngle < 0 && arcAngle > -180  smallChord smallArc
             // bulge <0 arcAngle <0 && arcAngle < -180 smallChord bigArc
             double arcAngle = endAngle - startAngle;
@@ -85,7 +85,7 @@ namespace CadDumper
 
             // Radius comes from chord and final sweep, e.g. chord 2 and sweep π/2 give 2 /
             // (2·sin(π/4)) ≈ 1.414.
-            double radius = CaculateRadius(CaculateDistanceBetweenTwoPoints(start, end), arcAngle);
+            double radius = CalculateRadius(CalculateDistanceBetweenTwoPoints(start, end), arcAngle);
             Collection<Vertex> vertices = new Collection<Vertex>();
             double perAnglePiece = arcAngle / arcIntoLineSegmentCount;
             // Inclusive bound puts the last point at startAngle plus the whole sweep.
@@ -107,7 +107,7 @@ namespace CadDumper
             return Convert.ToSingle(angleInRadius / Math.PI * 180);
         }
 
-        private static double CaculateDistanceBetweenTwoPoints(Vertex p1, Vertex p2)
+        private static double CalculateDistanceBetweenTwoPoints(Vertex p1, Vertex p2)
         {
             return Math.Sqrt((p1.X - p2.X) * (p1.X - p2.X) + (p1.Y - p2.Y) * (p1.Y - p2.Y));
         }
@@ -120,16 +120,16 @@ namespace CadDumper
             return 4 * Math.Atan(bulge);
         }
 
-        private static double CaculateRadius(double chord, double angle)
+        private static double CalculateRadius(double chord, double angle)
         {
             return Math.Abs((chord / (2 * Math.Sin(angle / 2))));
         }
 
         private static Vertex GetCenter(Vertex p1, Vertex p2, double bulge)
         {
-            double chord = CaculateDistanceBetweenTwoPoints(p1, p2);
+            double chord = CalculateDistanceBetweenTwoPoints(p1, p2);
             double angle = ConvertToAngleInRadians(bulge);
-            double radius = CaculateRadius(chord, angle);
+            double radius = CalculateRadius(chord, angle);
             // Distance from the chord midpoint to the center; zero for a half circle.
             double m = Math.Sqrt(((radius * radius) - ((chord / 2) * (chord / 2))));
             double middleX = (p1.X + p2.X) / 2;

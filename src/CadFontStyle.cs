@@ -5,7 +5,7 @@ namespace CadDumper
         #region Public Fields
         public string TypeFace;
         public bool Bold;
-        public bool Iitalic;
+        public bool Italic;
         public int Charset;
         public int PitchAndFamily;
         #endregion
@@ -13,11 +13,11 @@ namespace CadDumper
         #region Constructors
         public CadFontStyle():this(string.Empty,false,false,0,0)
         { }
-        public CadFontStyle(string typeFace, bool bold, bool iitalic, int charset, int pitchAndFamily)
+        public CadFontStyle(string typeFace, bool bold, bool italic, int charset, int pitchAndFamily)
         {
             TypeFace = typeFace;
             Bold = bold;
-            Iitalic = iitalic;
+            Italic = italic;
             Charset = charset;
             PitchAndFamily = pitchAndFamily;
             

@@ -13,7 +13,7 @@ namespace CadDumper
 {
     internal partial class DwgDxfCadDumper
     {
-        #region Private Varables
+        #region Private Variables
 
         private string dwgDxfCadPathFilename;
         private Collection<CadText> texts;
@@ -25,7 +25,7 @@ namespace CadDumper
 
         #endregion
 
-        private int defatultPointSize = 5;
+        private int defaultPointSize = 5;
 
         #region Constructors
 
@@ -71,7 +71,7 @@ namespace CadDumper
                     {
                         TD_Db.oddbEvaluateFields(database, 1);
                         dumpBlocks(database);
-                        IEnumerable<KeyValuePair<Feature, Style>> allFeatures = featureStyles.Concat(ConverTextToGeometry());
+                        IEnumerable<KeyValuePair<Feature, Style>> allFeatures = featureStyles.Concat(ConvertTextToGeometry());
                         featureStyles = allFeatures.ToDictionary(x => x.Key, x => x.Value);
                     }
                 }
@@ -119,7 +119,7 @@ namespace CadDumper
                     dumpArc((OdDbArc)dbObject, parentAttributes, true);
                     break;
                 case "ACDBBLOCKREFERENCE":
-                    dumpBlockRefence((OdDbBlockReference)dbObject, parentAttributes);
+                    dumpBlockReference((OdDbBlockReference)dbObject, parentAttributes);
                     break;
                 case "ACDBHATCH":
                     dumpHatch((OdDbHatch)dbObject, parentAttributes);
@@ -138,7 +138,7 @@ namespace CadDumper
                 OdGePoint2d seedPoint = hatch.getSeedPointAt(0);
                 PointShape pointShape = new PointShape(GetActualPosition(seedPoint.x, seedPoint.y, parentAttributes));
                 pointShape.Rotate(new PointShape(parentAttributes.Position.x, parentAttributes.Position.y), parentAttributes.Rotation);
-                PointStyle pointStyle = PointStyles.CreateSimplePointStyle(PointSymbolType.Diamond2, color, defatultPointSize);
+                PointStyle pointStyle = PointStyles.CreateSimplePointStyle(PointSymbolType.Diamond2, color, defaultPointSize);
                 featureStyles.Add(new Feature(pointShape), pointStyle);
             }
         }
@@ -428,16 +428,16 @@ namespace CadDumper
             return ((OdDbLayerTableRecord)(entity.layerId().safeOpenObject())).isOff();
         }
 
-        private void dumpBlockRefence(OdDbBlockReference blockReference, DwgDxfCadBlockReferenceAttributes parentAttributes)
+        private void dumpBlockReference(OdDbBlockReference blockReference, DwgDxfCadBlockReferenceAttributes parentAttributes)
         {
-            OdGePoint3d blockRefrencePosition = blockReference.position();
+            OdGePoint3d blockReferencePosition = blockReference.position();
             GeoColor color = GetColor(blockReference, parentAttributes.Color);
             OdDbBlockTableRecord blockTableRecord = (blockReference.blockTableRecord().openObject()) as OdDbBlockTableRecord;
-            if (Math.Abs(blockTableRecord.origin().x - blockRefrencePosition.x) < 0.00001
-                && Math.Abs(blockTableRecord.origin().y - blockRefrencePosition.y) < 0.00001)
-            { blockRefrencePosition = new OdGePoint3d(0, 0, 0); }
+            if (Math.Abs(blockTableRecord.origin().x - blockReferencePosition.x) < 0.00001
+                && Math.Abs(blockTableRecord.origin().y - blockReferencePosition.y) < 0.00001)
+            { blockReferencePosition = new OdGePoint3d(0, 0, 0); }
             // The block's contents go through this reference's placement, then its parent's.
-            PointShape position = new PointShape(GetActualPosition(blockRefrencePosition.x, blockRefrencePosition.y, parentAttributes));
+            PointShape position = new PointShape(GetActualPosition(blockReferencePosition.x, blockReferencePosition.y, parentAttributes));
             position.Rotate(new PointShape(parentAttributes.Position.x, parentAttributes.Position.y), parentAttributes.Rotation);
             OdGeScale3d scale = blockReference.scaleFactors();
             OdDbObjectIterator iter = blockTableRecord.newIterator();
@@ -543,7 +543,7 @@ namespace CadDumper
             return result;
         }
 
-        private Dictionary<Feature, Style> ConverTextToGeometry()
+        private Dictionary<Feature, Style> ConvertTextToGeometry()
         {
             Dictionary<Feature, Style> result = new Dictionary<Feature, Style>();
             foreach (CadText text in texts)

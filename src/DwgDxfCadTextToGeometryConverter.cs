@@ -39,7 +39,7 @@ namespace CadDumper
             {
                 formattedText.SetFontWeight(FontWeights.Bold);
             }
-            if (fontStyle.Iitalic)
+            if (fontStyle.Italic)
             {
                 formattedText.SetFontStyle(FontStyles.Italic);
             }
@@ -83,10 +83,10 @@ namespace CadDumper
                         points = GetPointsFromBezierSegment(startpoint, bezierSegment);
                     }
 
-                    ArcSegment arcSegeMent = pathSegment as ArcSegment;
-                    if (arcSegeMent != null)
+                    ArcSegment arcSegment = pathSegment as ArcSegment;
+                    if (arcSegment != null)
                     {
-                        points = GetPointsFromArcSegment(startpoint, arcSegeMent);
+                        points = GetPointsFromArcSegment(startpoint, arcSegment);
                     }
 
                     PolyQuadraticBezierSegment polyQuadraticBezierSegment = pathSegment as PolyQuadraticBezierSegment;
