@@ -27,7 +27,7 @@ namespace CadDumper
         public static Collection<Vertex> ArcToLineSegments(Vertex p1, Vertex p2, double bulge)
         {
             Vertex center = GetCenter(p1, p2, bulge);
-            double startAngle = GetStartAngleInRadians(p1, center);
+            double startAngle = GetAngleInRadians(p1, center);
             double endAngle = startAngle + ConvertToAngleInRadians(bulge);
             return ArcToLineSegments(p1, p2, startAngle, endAngle, center, Math.Abs(bulge) <= 1);
         }
@@ -45,8 +45,8 @@ namespace CadDumper
             }
 
             // Angles are remeasured from the points, each in [0, 2π).
-            double startAngleInRadians = GetStartAngleInRadians(start, center);
-            double endAngleInRadians = GetStartAngleInRadians(end, center);
+            double startAngleInRadians = GetAngleInRadians(start, center);
+            double endAngleInRadians = GetAngleInRadians(end, center);
 
             // E.g. start 0, end 3π/2 differ by more than π, so smallChord is false.
             if (endAngle - startAngle > Math.PI || endAngle - startAngle < 0 && endAngle - startAngle > -Math.PI)
@@ -102,9 +102,9 @@ namespace CadDumper
         /// <summary>
         /// Radians to degrees, e.g. π gives 180.
         /// </summary>
-        public static float RadiusToDegree(double angleInRadius)
+        public static float RadianToDegree(double angleInRadians)
         {
-            return Convert.ToSingle(angleInRadius / Math.PI * 180);
+            return Convert.ToSingle(angleInRadians / Math.PI * 180);
         }
 
         private static double CalculateDistanceBetweenTwoPoints(Vertex p1, Vertex p2)
@@ -173,14 +173,14 @@ namespace CadDumper
             }
             else
             {
-                // Steps m along direction (1, perpendicularSlope); tempOffsetY holds that step's
+                // Steps m along direction (1, perpendicularSlope); offsetX holds that step's
                 // signed X component.
                 double slope = (p1.Y - p2.Y) / (p1.X - p2.X);
                 double perpendicularSlope = -1 / slope;
-                double tempOffsetY = Math.Sqrt((m * m) / ((perpendicularSlope * perpendicularSlope) + 1));
-                tempOffsetY *= factor;
-                centerY = middleY - perpendicularSlope * tempOffsetY;
-                centerX = middleX - tempOffsetY;
+                double offsetX = Math.Sqrt((m * m) / ((perpendicularSlope * perpendicularSlope) + 1));
+                offsetX *= factor;
+                centerY = middleY - perpendicularSlope * offsetX;
+                centerX = middleX - offsetX;
                 centerVertex = new Vertex(centerX, centerY);
             }
 
@@ -191,7 +191,7 @@ namespace CadDumper
         /// Polar angle in [0, 2π); points within 1e-9 of the center's axes snap to multiples of
         /// π/2.
         /// </summary>
-        private static double GetStartAngleInRadians(Vertex p1, Vertex center)
+        private static double GetAngleInRadians(Vertex p1, Vertex center)
         {
             double angle = 0;
             if (Math.Abs(p1.X - center.X) < 0.000000001)

@@ -175,9 +175,9 @@ namespace CadDumper
                     {
                         OdGePoint3d endPoint = new OdGePoint3d();
                         polyLine.getPointAt((i + 1) % polyLine.numVerts(), endPoint);
-                        Vertex endPointVertex = GetActualPosition(point.x, point.y, parentAttributes);
-                        Vertex startPointVertex = GetActualPosition(endPoint.x, endPoint.y, parentAttributes);
-                        foreach (Vertex vertex in ArcToLineSegmentsHelper.ArcToLineSegments(endPointVertex, startPointVertex, polyLine.getBulgeAt(i)))
+                        Vertex startPointVertex = GetActualPosition(point.x, point.y, parentAttributes);
+                        Vertex endPointVertex = GetActualPosition(endPoint.x, endPoint.y, parentAttributes);
+                        foreach (Vertex vertex in ArcToLineSegmentsHelper.ArcToLineSegments(startPointVertex, endPointVertex, polyLine.getBulgeAt(i)))
                         { vertexs.Add(vertex); }
                     }
                     else
@@ -287,8 +287,8 @@ namespace CadDumper
             {
                 lineShape.Rotate(new PointShape(parentAttributes.Position.x, parentAttributes.Position.y), parentAttributes.Rotation);
                 float weight = GetLineWeight(spline, parentAttributes.LineWeight);
-                LineStyle lineWeight = LineStyles.CreateSimpleLineStyle(GetColor(spline, parentAttributes.Color), weight, GetLineDashStyle(spline), false);
-                featureStyles.Add(new Feature(lineShape), lineWeight);
+                LineStyle lineStyle = LineStyles.CreateSimpleLineStyle(GetColor(spline, parentAttributes.Color), weight, GetLineDashStyle(spline), false);
+                featureStyles.Add(new Feature(lineShape), lineStyle);
             }
         }
 
@@ -318,9 +318,9 @@ namespace CadDumper
             }
         }
 
-        private float GetLineWeight(OdDbEntity line, LineWeight weight)
+        private float GetLineWeight(OdDbEntity entity, LineWeight weight)
         {
-            LineWeight tempWeight = line.lineWeight();
+            LineWeight tempWeight = entity.lineWeight();
             switch (tempWeight)
             {
                 case LineWeight.kLnWtByLwDefault:
@@ -330,7 +330,7 @@ namespace CadDumper
                     tempWeight = weight;
                     break;
                 case LineWeight.kLnWtByLayer:
-                    tempWeight = ((OdDbLayerTableRecord)line.layerId().safeOpenObject()).lineWeight();
+                    tempWeight = ((OdDbLayerTableRecord)entity.layerId().safeOpenObject()).lineWeight();
                     if (tempWeight == LineWeight.kLnWtByLwDefault)
                         tempWeight = LineWeight.kLnWt025;
                     break;
@@ -445,7 +445,7 @@ namespace CadDumper
             {
                 dumpEntity(iter.objectId(), new DwgDxfCadBlockReferenceAttributes(new OdGePoint3d(position.X, position.Y, 0),
                     new OdGeScale3d(scale.sx * parentAttributes.Scale3D.sx, scale.sy * parentAttributes.Scale3D.sy, scale.sz * parentAttributes.Scale3D.sz), color,
-                    blockReference.lineWeight(), parentAttributes.Rotation + ArcToLineSegmentsHelper.RadiusToDegree(blockReference.rotation())));
+                    blockReference.lineWeight(), parentAttributes.Rotation + ArcToLineSegmentsHelper.RadianToDegree(blockReference.rotation())));
                 iter.step();
             }
 

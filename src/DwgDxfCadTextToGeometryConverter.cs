@@ -107,7 +107,7 @@ namespace CadDumper
                 }
                 AddVertex(vertexSet, new Collection<Point>() { pathFigure.StartPoint });
                 RingShape ringShape = new RingShape(vertexSet);
-                ringShape.Rotate(new PointShape(pathGeometry.Bounds.X, pathGeometry.Bounds.Y), ArcToLineSegmentsHelper.RadiusToDegree(rotation));
+                ringShape.Rotate(new PointShape(pathGeometry.Bounds.X, pathGeometry.Bounds.Y), ArcToLineSegmentsHelper.RadianToDegree(rotation));
                 AddPolygonShape(polygonShapeSet, new PolygonShape(ringShape));
             }
             return new MultipolygonShape(polygonShapeSet);

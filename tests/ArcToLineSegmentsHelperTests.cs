@@ -49,9 +49,9 @@ namespace CadDumper.Tests
         }
 
         [Fact]
-        public void RadiusToDegreeTurnsRadiansIntoDegrees()
+        public void RadianToDegreeTurnsRadiansIntoDegrees()
         {
-            Assert.Equal(180f, ArcToLineSegmentsHelper.RadiusToDegree(Math.PI));
+            Assert.Equal(180f, ArcToLineSegmentsHelper.RadianToDegree(Math.PI));
         }
     }
 }
