@@ -87,7 +87,7 @@ namespace CadDumper
 
         private void dumpEntity(OdDbObjectId id, DwgDxfCadBlockReferenceAttributes parentAttributes)
         {
-            OdDbEntity dbObject = OdDbEntity.cast(id.openObject()) as OdDbEntity;
+            OdDbEntity dbObject = OdDbEntity.cast(id.openObject());
             if (dbObject == null || CheckAssociatedLayerOffOrNot(dbObject) || dbObject.visibility() == Visibility.kInvisible)
             { return; }
 
@@ -336,8 +336,8 @@ namespace CadDumper
                     break;
             }
 
-            float w = (float)(Convert.ToInt32(tempWeight)) / 25f;
-            return w <= 0 ? Convert.ToSingle(0.1) : w;
+            float w = Convert.ToInt32(tempWeight) / 25f;
+            return w <= 0 ? 0.1f : w;
         }
 
         private LineDashStyle GetLineDashStyle(OdDbEntity entity)
@@ -487,7 +487,7 @@ namespace CadDumper
         private bool Display(OdDbBlockReference blockReference)
         {
             bool result = true;
-            OdResBuf rb = (((OdDbObject)blockReference).xData());
+            OdResBuf rb = blockReference.xData();
             if (rb != null)
             {
                 while (rb != null)
