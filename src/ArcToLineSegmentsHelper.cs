@@ -221,12 +221,12 @@ namespace CadDumper
                 // Atan covers only (-π/2, π/2), so quadrants are restored below, e.g. offset (-1,
                 // -1) gives π/4 + π = 5π/4.
                 angle = Math.Atan((p1.Y - center.Y) / (p1.X - center.X));
-                // 第一象限
+                // First quadrant
                 if (p1.X > center.X && p1.Y > center.Y)
                 {
                     //pass
                 }
-                //2、3象限
+                // Second and third quadrants
                 else if (p1.X < center.X)
                 {
                     angle += Math.PI;
